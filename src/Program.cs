@@ -1,0 +1,172 @@
+using System;
+using System.Runtime.InteropServices;
+using Microsoft.Win32;
+
+namespace ProxyConsole
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+           
+            foreach (var ar in args)
+            {
+                Console.Write(ar + "  ");
+            }
+            Console.WriteLine();
+            // With no arguments nothing changes and only an empty line is printed.
+            if (args.Length == 0)
+            {
+                return;
+            }
+            // Only an exact, case-sensitive "clear" turns the proxy off; any other first argument,
+            // even "Clear", is stored as the proxy server without checks.
+            if (args[0] == "clear")
+            {
+                IESetting.ResetIEProxy();
+                Console.WriteLine("reset:");
+            }
+            else
+            {
+                IESetting.SetIEProxy(args[0]);
+                Console.WriteLine("setproxy:"+args[0]);
+
+             }
+
+        }
+    }
+
+    public static class IESetting
+    {
+        
+        const int INTERNET_OPTION_REFRESH = 37;
+        const int INTERNET_OPTION_SETTINGS_CHANGED = 39;
+        [DllImport("wininet", CharSet = CharSet.Auto, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+        public static extern bool InternetSetOption(IntPtr hInternet, int dmOption, IntPtr lpBuffer, int dwBufferLength);
+        static void Reflush()
+        {
+            // WinINet caches proxy settings, so after editing the registry, SETTINGS_CHANGED marks
+            // them stale and REFRESH makes running programs reread them; this order comes first to
+            // last. A zero handle applies it process-wide.
+            InternetSetOption(IntPtr.Zero, INTERNET_OPTION_SETTINGS_CHANGED, IntPtr.Zero, 0);
+            InternetSetOption(IntPtr.Zero, INTERNET_OPTION_REFRESH, IntPtr.Zero, 0);
+        }
+
+        public static void SetIEProxy(string proxy)
+        {
+            RegistryKey registry = Microsoft.Win32.Registry.CurrentUser;
+            string subkey = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
+            RegistryKey key2 = registry.OpenSubKey(subkey, true);
+            // Throws if the Internet Settings subkey cannot be opened for writing, since
+            // OpenSubKey then returns null.
+            key2.SetValue("ProxyEnable", 1);
+            key2.SetValue("ProxyServer", proxy);
+            // Both reads print ProxyEnable, so they show the registry value before and after the
+            // refresh, which should match, since the refresh does not write the registry.
+            Console.WriteLine(Regedit.Instance().GetRegistData(subkey, "ProxyEnable"));
+            Reflush();
+            Console.WriteLine(Regedit.Instance().GetRegistData(subkey, "ProxyEnable"));
+        }
+
+        public static void ResetIEProxy()
+        {
+            RegistryKey registry = Microsoft.Win32.Registry.CurrentUser;
+            string subkey = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
+            RegistryKey key2 = registry.OpenSubKey(subkey, true);
+            // ProxyServer is blanked before ProxyEnable is set to 0, so the proxy is off and holds
+            // no stale address.
+            key2.SetValue("ProxyServer", "");
+            key2.SetValue("ProxyEnable", 0);
+            key2.Close();
+            Console.WriteLine(Regedit.Instance().GetRegistData(subkey, "ProxyEnable"));
+            registry.Close();
+            Reflush();
+            Console.WriteLine(Regedit.Instance().GetRegistData(subkey, "ProxyEnable"));
+        }
+    }
+
+    public static class IESettings2
+    {
+        [DllImport("wininet.dll", SetLastError = true)]
+        private static extern bool InternetSetOption(IntPtr hInternet, int dwOption, IntPtr lpBuffer, int lpdwBufferLength);
+
+        public static void SetIEProxy(string proxy)
+        {
+            RefreshIESettings(proxy, "", "");
+        }
+        public static void ResetIEProxy()
+        {
+            RefreshIESettings("", "", "");
+        }
+        /// <summary>
+        /// Applies the proxy through WinINet alone and never writes the registry; proxyBypass
+        /// "local" is sent as the bypass list.
+        /// </summary>
+        private static void RefreshIESettings(string strProxy, string proxyUsername, string proxyPassword)
+        {
+            // enable proxy via wininet.dll
+            IntPtr optionPtr1 = Marshal.StringToHGlobalAnsi(proxyUsername);
+            IntPtr optionPtr2 = Marshal.StringToHGlobalAnsi(proxyPassword);
+            INTERNET_PROXY_INFO proxyInfo;
+            proxyInfo.dwAccessType = 3 /*INTERNET_OPEN_TYPE_PROXY*/;
+            proxyInfo.proxy = Marshal.StringToHGlobalAnsi(strProxy);
+            proxyInfo.proxyBypass = Marshal.StringToHGlobalAnsi("local");
+            IntPtr proxyOption = Marshal.AllocCoTaskMem(Marshal.SizeOf(proxyInfo));
+            Marshal.StructureToPtr(proxyInfo, proxyOption, true);
+            bool retVal = InternetSetOption(IntPtr.Zero, 38/*INTERNET_OPTION_PROXY*/, proxyOption, Marshal.SizeOf(proxyInfo));
+            Marshal.GetNativeVariantForObject(proxyUsername, optionPtr1);
+            Marshal.GetNativeVariantForObject(proxyPassword, optionPtr2);
+            retVal = InternetSetOption(IntPtr.Zero, 43 /*INTERNET_OPTION_PROXY_USERNAME*/, optionPtr1, proxyUsername.Length);
+            var errR = Marshal.GetLastWin32Error();
+            retVal = InternetSetOption(IntPtr.Zero, 44 /*INTERNET_OPTION_PROXY_PASSWORD*/, optionPtr2, proxyPassword.Length + 1);
+            var errI = Marshal.GetLastWin32Error();
+        }
+
+    }
+    class Regedit
+    {
+        private Regedit()
+        {
+        }
+        static Regedit instance = null;
+        /// <summary>
+        /// Not thread-safe; two first calls at once can each create an instance, which is harmless
+        /// as Regedit holds no state.
+        /// </summary>
+        public static Regedit Instance()
+        {
+            if (instance == null)
+                instance = new Regedit();
+            return instance;
+        }
+
+        public string GetRegistData(string sub, string name)
+        {
+            string registData;
+            RegistryKey registry = Microsoft.Win32.Registry.CurrentUser;
+            RegistryKey aimdir = registry.OpenSubKey(sub,true);
+            // Throws if the subkey or value is missing, since OpenSubKey and GetValue then return
+            // null.
+            registData = aimdir.GetValue(name).ToString();
+            return registData;
+        }
+
+        public void WTRegedit(string sub, string name, string tovalue)
+        {
+            RegistryKey registry = Microsoft.Win32.Registry.CurrentUser;
+            RegistryKey aimdir = registry.OpenSubKey(sub,true);
+            aimdir.SetValue(name, tovalue);
+        }
+    }
+    /// <summary>
+    /// Field order and sizes must match the native INTERNET_PROXY_INFO layout, since StructureToPtr
+    /// copies it as is.
+    /// </summary>
+    public struct INTERNET_PROXY_INFO
+    {
+        public int dwAccessType; //Proxy options
+        public IntPtr proxy;
+        public IntPtr proxyBypass;
+    }
+
+}
