@@ -61,6 +61,7 @@ namespace ProxyConsole
             // OpenSubKey then returns null.
             key2.SetValue("ProxyEnable", 1);
             key2.SetValue("ProxyServer", proxy);
+            key2.Close();
             // Both reads print ProxyEnable, so they show the registry value before and after the
             // refresh, which should match, since the refresh does not write the registry.
             Console.WriteLine(Regedit.Instance().GetRegistData(subkey, "ProxyEnable"));
@@ -104,22 +105,25 @@ namespace ProxyConsole
         /// </summary>
         private static void RefreshIESettings(string strProxy, string proxyUsername, string proxyPassword)
         {
-            // enable proxy via wininet.dll
+            // enable or disable proxy via wininet.dll
             IntPtr optionPtr1 = Marshal.StringToHGlobalAnsi(proxyUsername);
             IntPtr optionPtr2 = Marshal.StringToHGlobalAnsi(proxyPassword);
             INTERNET_PROXY_INFO proxyInfo;
-            proxyInfo.dwAccessType = 3 /*INTERNET_OPEN_TYPE_PROXY*/;
+            proxyInfo.dwAccessType = strProxy == "" ? 1 /*INTERNET_OPEN_TYPE_DIRECT*/ : 3 /*INTERNET_OPEN_TYPE_PROXY*/;
             proxyInfo.proxy = Marshal.StringToHGlobalAnsi(strProxy);
             proxyInfo.proxyBypass = Marshal.StringToHGlobalAnsi("local");
             IntPtr proxyOption = Marshal.AllocCoTaskMem(Marshal.SizeOf(proxyInfo));
             Marshal.StructureToPtr(proxyInfo, proxyOption, true);
             bool retVal = InternetSetOption(IntPtr.Zero, 38/*INTERNET_OPTION_PROXY*/, proxyOption, Marshal.SizeOf(proxyInfo));
-            Marshal.GetNativeVariantForObject(proxyUsername, optionPtr1);
-            Marshal.GetNativeVariantForObject(proxyPassword, optionPtr2);
             retVal = InternetSetOption(IntPtr.Zero, 43 /*INTERNET_OPTION_PROXY_USERNAME*/, optionPtr1, proxyUsername.Length);
             var errR = Marshal.GetLastWin32Error();
             retVal = InternetSetOption(IntPtr.Zero, 44 /*INTERNET_OPTION_PROXY_PASSWORD*/, optionPtr2, proxyPassword.Length + 1);
             var errI = Marshal.GetLastWin32Error();
+            Marshal.FreeHGlobal(optionPtr1);
+            Marshal.FreeHGlobal(optionPtr2);
+            Marshal.FreeHGlobal(proxyInfo.proxy);
+            Marshal.FreeHGlobal(proxyInfo.proxyBypass);
+            Marshal.FreeCoTaskMem(proxyOption);
         }
 
     }
@@ -148,6 +152,7 @@ namespace ProxyConsole
             // Throws if the subkey or value is missing, since OpenSubKey and GetValue then return
             // null.
             registData = aimdir.GetValue(name).ToString();
+            aimdir.Close();
             return registData;
         }
 
@@ -156,6 +161,7 @@ namespace ProxyConsole
             RegistryKey registry = Microsoft.Win32.Registry.CurrentUser;
             RegistryKey aimdir = registry.OpenSubKey(sub,true);
             aimdir.SetValue(name, tovalue);
+            aimdir.Close();
         }
     }
     /// <summary>
