@@ -9,9 +9,9 @@ namespace ProxyConsole
         static void Main(string[] args)
         {
            
-            foreach (var ar in args)
+            foreach (var arg in args)
             {
-                Console.Write(ar + "  ");
+                Console.Write(arg + "  ");
             }
             Console.WriteLine();
             // With no arguments nothing changes and only an empty line is printed.
@@ -42,8 +42,8 @@ namespace ProxyConsole
         const int INTERNET_OPTION_REFRESH = 37;
         const int INTERNET_OPTION_SETTINGS_CHANGED = 39;
         [DllImport("wininet", CharSet = CharSet.Auto, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-        public static extern bool InternetSetOption(IntPtr hInternet, int dmOption, IntPtr lpBuffer, int dwBufferLength);
-        static void Reflush()
+        public static extern bool InternetSetOption(IntPtr hInternet, int dwOption, IntPtr lpBuffer, int dwBufferLength);
+        static void Refresh()
         {
             // WinINet caches proxy settings, so after editing the registry, SETTINGS_CHANGED marks
             // them stale and REFRESH makes running programs reread them; this order comes first to
@@ -56,16 +56,16 @@ namespace ProxyConsole
         {
             RegistryKey registry = Microsoft.Win32.Registry.CurrentUser;
             string subkey = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
-            RegistryKey key2 = registry.OpenSubKey(subkey, true);
+            RegistryKey key = registry.OpenSubKey(subkey, true);
             // Throws if the Internet Settings subkey cannot be opened for writing, since
             // OpenSubKey then returns null.
-            key2.SetValue("ProxyEnable", 1);
-            key2.SetValue("ProxyServer", proxy);
-            key2.Close();
+            key.SetValue("ProxyEnable", 1);
+            key.SetValue("ProxyServer", proxy);
+            key.Close();
             // Both reads print ProxyEnable, so they show the registry value before and after the
             // refresh, which should match, since the refresh does not write the registry.
             Console.WriteLine(Regedit.Instance().GetRegistData(subkey, "ProxyEnable"));
-            Reflush();
+            Refresh();
             Console.WriteLine(Regedit.Instance().GetRegistData(subkey, "ProxyEnable"));
         }
 
@@ -73,15 +73,15 @@ namespace ProxyConsole
         {
             RegistryKey registry = Microsoft.Win32.Registry.CurrentUser;
             string subkey = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
-            RegistryKey key2 = registry.OpenSubKey(subkey, true);
+            RegistryKey key = registry.OpenSubKey(subkey, true);
             // ProxyServer is blanked before ProxyEnable is set to 0, so the proxy is off and holds
             // no stale address.
-            key2.SetValue("ProxyServer", "");
-            key2.SetValue("ProxyEnable", 0);
-            key2.Close();
+            key.SetValue("ProxyServer", "");
+            key.SetValue("ProxyEnable", 0);
+            key.Close();
             Console.WriteLine(Regedit.Instance().GetRegistData(subkey, "ProxyEnable"));
             registry.Close();
-            Reflush();
+            Refresh();
             Console.WriteLine(Regedit.Instance().GetRegistData(subkey, "ProxyEnable"));
         }
     }
@@ -89,7 +89,7 @@ namespace ProxyConsole
     public static class IESettings2
     {
         [DllImport("wininet.dll", SetLastError = true)]
-        private static extern bool InternetSetOption(IntPtr hInternet, int dwOption, IntPtr lpBuffer, int lpdwBufferLength);
+        private static extern bool InternetSetOption(IntPtr hInternet, int dwOption, IntPtr lpBuffer, int dwBufferLength);
 
         public static void SetIEProxy(string proxy)
         {
@@ -148,20 +148,20 @@ namespace ProxyConsole
         {
             string registData;
             RegistryKey registry = Microsoft.Win32.Registry.CurrentUser;
-            RegistryKey aimdir = registry.OpenSubKey(sub,true);
+            RegistryKey key = registry.OpenSubKey(sub,true);
             // Throws if the subkey or value is missing, since OpenSubKey and GetValue then return
             // null.
-            registData = aimdir.GetValue(name).ToString();
-            aimdir.Close();
+            registData = key.GetValue(name).ToString();
+            key.Close();
             return registData;
         }
 
-        public void WTRegedit(string sub, string name, string tovalue)
+        public void SetRegistData(string sub, string name, string tovalue)
         {
             RegistryKey registry = Microsoft.Win32.Registry.CurrentUser;
-            RegistryKey aimdir = registry.OpenSubKey(sub,true);
-            aimdir.SetValue(name, tovalue);
-            aimdir.Close();
+            RegistryKey key = registry.OpenSubKey(sub,true);
+            key.SetValue(name, tovalue);
+            key.Close();
         }
     }
     /// <summary>
