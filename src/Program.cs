@@ -114,11 +114,9 @@ namespace ProxyConsole
             proxyInfo.proxyBypass = Marshal.StringToHGlobalAnsi("local");
             IntPtr proxyOption = Marshal.AllocCoTaskMem(Marshal.SizeOf(proxyInfo));
             Marshal.StructureToPtr(proxyInfo, proxyOption, true);
-            bool retVal = InternetSetOption(IntPtr.Zero, 38/*INTERNET_OPTION_PROXY*/, proxyOption, Marshal.SizeOf(proxyInfo));
-            retVal = InternetSetOption(IntPtr.Zero, 43 /*INTERNET_OPTION_PROXY_USERNAME*/, optionPtr1, proxyUsername.Length);
-            var errR = Marshal.GetLastWin32Error();
-            retVal = InternetSetOption(IntPtr.Zero, 44 /*INTERNET_OPTION_PROXY_PASSWORD*/, optionPtr2, proxyPassword.Length + 1);
-            var errI = Marshal.GetLastWin32Error();
+            InternetSetOption(IntPtr.Zero, 38/*INTERNET_OPTION_PROXY*/, proxyOption, Marshal.SizeOf(proxyInfo));
+            InternetSetOption(IntPtr.Zero, 43 /*INTERNET_OPTION_PROXY_USERNAME*/, optionPtr1, proxyUsername.Length);
+            InternetSetOption(IntPtr.Zero, 44 /*INTERNET_OPTION_PROXY_PASSWORD*/, optionPtr2, proxyPassword.Length + 1);
             Marshal.FreeHGlobal(optionPtr1);
             Marshal.FreeHGlobal(optionPtr2);
             Marshal.FreeHGlobal(proxyInfo.proxy);
