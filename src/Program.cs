@@ -106,8 +106,8 @@ namespace ProxyConsole
         private static void RefreshIESettings(string strProxy, string proxyUsername, string proxyPassword)
         {
             // enable or disable proxy via wininet.dll
-            IntPtr optionPtr1 = Marshal.StringToHGlobalAnsi(proxyUsername);
-            IntPtr optionPtr2 = Marshal.StringToHGlobalAnsi(proxyPassword);
+            IntPtr usernamePtr = Marshal.StringToHGlobalAnsi(proxyUsername);
+            IntPtr passwordPtr = Marshal.StringToHGlobalAnsi(proxyPassword);
             INTERNET_PROXY_INFO proxyInfo;
             proxyInfo.dwAccessType = strProxy == "" ? 1 /*INTERNET_OPEN_TYPE_DIRECT*/ : 3 /*INTERNET_OPEN_TYPE_PROXY*/;
             proxyInfo.proxy = Marshal.StringToHGlobalAnsi(strProxy);
@@ -115,10 +115,10 @@ namespace ProxyConsole
             IntPtr proxyOption = Marshal.AllocCoTaskMem(Marshal.SizeOf(proxyInfo));
             Marshal.StructureToPtr(proxyInfo, proxyOption, true);
             InternetSetOption(IntPtr.Zero, 38/*INTERNET_OPTION_PROXY*/, proxyOption, Marshal.SizeOf(proxyInfo));
-            InternetSetOption(IntPtr.Zero, 43 /*INTERNET_OPTION_PROXY_USERNAME*/, optionPtr1, proxyUsername.Length);
-            InternetSetOption(IntPtr.Zero, 44 /*INTERNET_OPTION_PROXY_PASSWORD*/, optionPtr2, proxyPassword.Length + 1);
-            Marshal.FreeHGlobal(optionPtr1);
-            Marshal.FreeHGlobal(optionPtr2);
+            InternetSetOption(IntPtr.Zero, 43 /*INTERNET_OPTION_PROXY_USERNAME*/, usernamePtr, proxyUsername.Length);
+            InternetSetOption(IntPtr.Zero, 44 /*INTERNET_OPTION_PROXY_PASSWORD*/, passwordPtr, proxyPassword.Length + 1);
+            Marshal.FreeHGlobal(usernamePtr);
+            Marshal.FreeHGlobal(passwordPtr);
             Marshal.FreeHGlobal(proxyInfo.proxy);
             Marshal.FreeHGlobal(proxyInfo.proxyBypass);
             Marshal.FreeCoTaskMem(proxyOption);
